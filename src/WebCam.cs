@@ -88,7 +88,7 @@ public class WebCam : MonoBehaviour {
     bool firstTime = true;
     void Update () {
         if (Application.HasUserAuthorization(UserAuthorization.WebCam) &&
-            state == State.init) {
+            state == State.init && WebCamTexture.devices.Length > 0) {
             devices = WebCamTexture.devices;
             webcamTexture = new WebCamTexture(devices[0].name, 400, 300);
             webcamTexture.Play();
@@ -201,12 +201,13 @@ public class WebCam : MonoBehaviour {
                 case 2:
                     blueAnim.transform.parent.position = Vector3.Lerp(blueAnim.transform.parent.position, Vector3.up, 0.1f);
                     blueAnim.transform.parent.localScale = Vector3.Lerp(blueAnim.transform.parent.localScale, Vector3.one * 1.5f, 0.1f);
-                    greenAnim.transform.parent.position = Vector3.Lerp(greenAnim.transform.parent.position, Vector3.left * 4 + Vector3.down * 2, 0.1f);
-                    redAnim.transform.parent.position = Vector3.Lerp(redAnim.transform.parent.position, Vector3.right * 4 + Vector3.down * 2, 0.1f);
+                    greenAnim.transform.parent.position = Vector3.Lerp(greenAnim.transform.parent.position, Vector3.right * 4 + Vector3.down * 2, 0.1f);
+                    redAnim.transform.parent.position = Vector3.Lerp(redAnim.transform.parent.position, Vector3.left * 4 + Vector3.down * 2, 0.1f);
                     break;
             }
 
             if (Input.GetKeyDown("space")) {
+                webcamTexture.Stop();
                 SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex + 1);
             }
         }

@@ -19,7 +19,7 @@ namespace UnityEngine {
     public class WebCamTexture : Texture {
         readonly Color[][] frames;
         int playedAt;
-        bool isPlaying;
+        public bool isPlaying;
 
         // The folder named by WEBCAM is the one camera.
         public static WebCamDevice[] devices =>
@@ -44,6 +44,8 @@ namespace UnityEngine {
             isPlaying = true;
             playedAt = Time.frameCount;
         }
+
+        public void Stop() => isPlaying = false;
 
         // A new frame comes each host frame, looping over the folder.
         public bool didUpdateThisFrame => isPlaying;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -100,6 +101,7 @@ public class GameTests {
         Assert.True(cam.greenAnim.transform.parent.position.x < 0 && cam.blueAnim.transform.parent.position.x > 0);
         Host.Frame("space");
         Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
+        Assert.False(((WebCamTexture)typeof(WebCam).GetField("webcamTexture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cam)).isPlaying);
     }
 
     [Theory]
