@@ -130,13 +130,13 @@ public class WebCam : MonoBehaviour {
                 }
             }
             
-            // Despite the name this is the minimum channel; subtracting it removes the shared
-            // white part, leaving only how much one channel exceeds the others.
-            float avg = colorScores.x;
-            avg = colorScores.y < avg ? colorScores.y : avg;
-            avg = colorScores.z < avg ? colorScores.z : avg;
+            // Subtracting the minimum channel removes the shared white part, leaving only how much
+            // one channel exceeds the others.
+            float min = colorScores.x;
+            min = colorScores.y < min ? colorScores.y : min;
+            min = colorScores.z < min ? colorScores.z : min;
 
-            colorScores -= Vector4.one * avg;
+            colorScores -= Vector4.one * min;
             // Alpha forced to 1 so the score text stays visible when used as its colour.
             colorScores.w = 1f;
 
