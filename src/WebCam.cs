@@ -331,18 +331,18 @@ public class WebCam : MonoBehaviour {
             blueAnim.speed = 1f;
         }
 
-        Vector2 perc = (Vector2)partBlue.transform.position;
+        Vector2 position = partBlue.transform.position;
         // Each emitter rises with its score: at half the target it sits at the world height of
         // mid-screen, minus one unit.
-        perc.y = Camera.main.ScreenToWorldPoint(Vector2.up * (accumulatedScores.z / scoreTarget) * Screen.height).y - 1;
-        partBlue.transform.position = perc;
+        position.y = Camera.main.ScreenToWorldPoint(Vector2.up * (accumulatedScores.z / scoreTarget) * Screen.height).y - 1;
+        partBlue.transform.position = position;
 
-        perc = (Vector2)partRed.transform.position;
-        perc.y = Camera.main.ScreenToWorldPoint(Vector2.up * accumulatedScores.x / scoreTarget * Screen.height).y - 1;
-        partRed.transform.position = perc;
+        position = partRed.transform.position;
+        position.y = Camera.main.ScreenToWorldPoint(Vector2.up * accumulatedScores.x / scoreTarget * Screen.height).y - 1;
+        partRed.transform.position = position;
 
-        perc = (Vector2)partGreen.transform.position;
-        perc.y = Camera.main.ScreenToWorldPoint(Vector2.up * accumulatedScores.y / scoreTarget * Screen.height).y - 1;
-        partGreen.transform.position = perc;
+        position = partGreen.transform.position;
+        position.y = Camera.main.ScreenToWorldPoint(Vector2.up * accumulatedScores.y / scoreTarget * Screen.height).y - 1;
+        partGreen.transform.position = position;
     }
 }
