@@ -74,9 +74,8 @@ public class WebCam : MonoBehaviour {
 
     void FixedUpdate() {
         if (on) {
-            // Sawtooth that falls from 1 toward 0 thirty-two times per clip length. If
-            // bpm-independent pulses of a 64-second clip are wanted, e.g. time 1s gives 1 - 0.5 =
-            // 0.5, Log is about -0.69, so bars shrink 7% in x.
+            // Sawtooth that falls from 1 toward 0 thirty-two times per clip length. In a 64-second
+            // clip, time 1s gives 1 - 0.5 = 0.5, Log is about -0.69, so bars shrink 7% in x.
             float scale = 1f - music.time / music.clip.length * 32f % 1;
             redScore.transform.localScale = Vector3.one + 0.1f * Vector3.right * Mathf.Log(scale);
             greenScore.transform.localScale = Vector3.one + 0.1f * Vector3.right * Mathf.Log(scale);
